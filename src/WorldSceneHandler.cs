@@ -479,7 +479,7 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 			}
 			Scene.ShowPopup("EpisodeClearPopup", param, (object obj) =>
 				{
-					fItem.SetJewelBox(fEpisode, currentLevel);
+					fItem.SetJewelBox(fEpisode, fromLevel);
 					// The global level-5 reward skips the rating prompt; every other reward asks
 					// for a rating before walking on.
 					if(fromLevel.GlobalIndex != 5)
