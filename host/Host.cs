@@ -113,11 +113,10 @@ public static class Host
 	#endregion
 
 	#region [Commands..]
+	// The start enters the map as the enter command does.
 	public static string Start(string moveType)
 	{
-		Director.pushMessages = ControlCenter.GetUnusedMessages();
-		Scene.ChangeUnityScene("WorldScene", "WorldScene", moveType, "Loading");
-		return Report();
+		return Run("enter " + moveType);
 	}
 
 	public static string Run(string line)
