@@ -80,7 +80,7 @@ public class LevelItem : MonoBehaviour
 	// Level five and the 25th level hold their own reward, an episode's last level the episode's.
 	private bool IsLevelReward()
 	{
-		return jewelLevel.Index == 24 || jewelLevel != jewelEpisode.levels[jewelEpisode.levels.Count - 1];
+		return jewelEpisode.levels.IndexOf(jewelLevel) == 24 || jewelLevel != jewelEpisode.levels[jewelEpisode.levels.Count - 1];
 	}
 	#endregion
 }

@@ -430,7 +430,7 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 			param[0] = episode;
 			param[1] = currentLevel;
 			// 보스 클리어일 때만 보스 클리어라고 띄어준다.
-			if(currentLevel.Index == 24) param[2] = CLEAR_REWARD_TYPE.BOSS_CLEAR;
+			if(episode.levels.IndexOf(currentLevel) == 24) param[2] = CLEAR_REWARD_TYPE.BOSS_CLEAR;
 			else param[2] = CLEAR_REWARD_TYPE.EPISODE_CLEAR;
 			Scene.ShowPopup("EpisodeClearPopup", param, (object obj) =>
 				{
@@ -465,7 +465,7 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 			// param[1] is currentLevel, the destination, not fromLevel.
 			param[1] = currentLevel;
 			// 보스 클리어일 때만 보스 클리어라고 띄어준다.
-			if( fromLevel.Index == 24)
+			if(fEpisode.levels[24] == fromLevel)
 			{
 				param[2] = CLEAR_REWARD_TYPE.BOSS_CLEAR;
 			}
@@ -712,6 +712,9 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 		isMove = false;
 		episodeGateDic.Clear();
 		jewelBoxList.Clear();
+		// The level lookups are emptied, so a handler kept across scenes rebuilds its level items
+		// on the next enter.
+		Director.IsDataSetChanged = true;
 		if(seq != null)
 			seq.Kill();
 		LevelItem.onClickLevel -= OnClickLevel;
@@ -1147,8 +1150,8 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 							{
 								PriveLio.ControlCenter.UseMessage(msg);
 								Director.pushMessages.Remove(msg);
-								isOk = true;
 							}
+							isOk = true;
 						});
 					}
 				}
@@ -1159,8 +1162,8 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 						{
 							PriveLio.ControlCenter.UseMessage(msg);
 							Director.pushMessages.Remove(msg);
-							isOk = true;
 						}
+						isOk = true;
 					});
 				}
 			}
@@ -1170,8 +1173,8 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 				isOk = true;
 			}
 
-			// Popups are shown one at a time. The loop waits until a message is accepted or fails,
-			// so a declined message holds this coroutine here.
+			// Popups are shown one at a time. The loop waits until a message's popup closes or fails;
+			// a declined message stays in the inbox.
 			while(!isOk)
 			{
 				yield return null;
@@ -1263,7 +1266,7 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 	/// </summary>
 	private bool CanEpisodeClearReward(Data.Episode episode, Data.Level curLevel)
 	{
-		if(!episode.record.GainedReward && curLevel.record.Cleared && episode.rewardCoin > 0  && curLevel.Index != 24)
+		if(!episode.record.GainedReward && curLevel.record.Cleared && episode.rewardCoin > 0  && episode.levels.IndexOf(curLevel) != 24)
 		{
 			return true;
 		}
