@@ -22,6 +22,6 @@ public class LoadingBySceneHandler : MonoBehaviour {
         // Format "00" zero-pads, e.g. 3 becomes "img_how-to-play03"; sprite names must match
         // exactly.
         string fileName = "img_how-to-play" + randInt.ToString("00");
-        tutorialImage.spriteName = (fileName);
+        tutorialImage.spriteName = fileName;
     }
 }
