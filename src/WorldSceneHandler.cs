@@ -48,10 +48,9 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 						break;
 					}
 					Vector3 pos = this.path.GetPointByDistance(idx*interval) + extraPos;
-					LevelItem obj = BMPool.GetItem<LevelItem>("Level", themeRoot);
-					obj.splinePos = idx*interval;
-					obj.transform.position = pos;
-					LevelItem item = obj.GetComponent<LevelItem>();
+					LevelItem item = BMPool.GetItem<LevelItem>("Level", themeRoot);
+					item.splinePos = idx*interval;
+					item.transform.position = pos;
 					// The static dictionary is keyed by level, so building the same theme twice
 					// without clearing it throws on the duplicate key; InitWorldScene and
 					// OnLeaveScene clear it for that reason.
