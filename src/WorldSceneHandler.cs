@@ -1230,13 +1230,13 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 		if(isNewEpisode)
 		{
 			Data.Theme currentTheme = DataContainer<Data.Root>.Data.currentTheme;
-			Data.Level currentLevel = currentTheme.levels[0];
+			Data.Level firstLevel = currentTheme.levels[0];
 
-			Data.Episode episode = DataContainer<Data.Root>.Data.GetEpisode(currentTheme, currentLevel);
+			Data.Episode episode = DataContainer<Data.Root>.Data.GetEpisode(currentTheme, firstLevel);
 			CheckUnlockedEpisode(episode);
 			// The theme's first level must have been placed by Setup, otherwise this lookup
 			// throws.
-			LevelItem item = episodeGateDic[currentLevel];
+			LevelItem item = episodeGateDic[firstLevel];
 			item.SetEpisodeSign(episode);
 			Scene.SendMessage<WorldOverlayHandler>("SetMinimap", null, SendMessageOptions.RequireReceiver);
 
