@@ -1129,7 +1129,6 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 		foreach(PriveLio.ControlCenter.Msg msg in new List<PriveLio.ControlCenter.Msg>(Director.pushMessages))
 		{
 			bool isOk = false;
-			PriveLio.InventoryItem extraItem = null;
 			try
 			{
 				// A "-" separated extraData1 gives one popup argument per part. Otherwise

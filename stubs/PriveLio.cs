@@ -11,10 +11,6 @@ namespace PriveLio
 		public static bool IsEnableCheat;
 	}
 
-	public class InventoryItem
-	{
-	}
-
 	public static class ControlCenter
 	{
 		public class Msg
