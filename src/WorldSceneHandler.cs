@@ -1128,7 +1128,7 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 		// inside the callback.
 		foreach(PriveLio.ControlCenter.Msg msg in new List<PriveLio.ControlCenter.Msg>(Director.pushMessages))
 		{
-			bool isOk = false;
+			bool isDone = false;
 			try
 			{
 				// A "-" separated extraData1 gives one popup argument per part. Otherwise
@@ -1149,7 +1149,7 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 								PriveLio.ControlCenter.UseMessage(msg);
 								Director.pushMessages.Remove(msg);
 							}
-							isOk = true;
+							isDone = true;
 						});
 					}
 				}
@@ -1161,19 +1161,19 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 							PriveLio.ControlCenter.UseMessage(msg);
 							Director.pushMessages.Remove(msg);
 						}
-						isOk = true;
+						isDone = true;
 					});
 				}
 			}
 			catch(System.Exception e)
 			{
 				Debug.LogError(e.Message);
-				isOk = true;
+				isDone = true;
 			}
 
 			// Popups are shown one at a time. The loop waits until a message's popup closes or fails;
 			// a declined message stays in the inbox.
-			while(!isOk)
+			while(!isDone)
 			{
 				yield return null;
 			}
