@@ -778,8 +778,8 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 	{
 		// The last two characters of the name give the one-based theme number, such as "Go05"
 		// meaning theme 5. Cheats skip the opened check.
-		string name = item.name.Substring(item.name.Length-2, 2);
-		int num = System.Convert.ToInt32(name) - 1;
+		string strNum = item.name.Substring(item.name.Length-2, 2);
+		int num = System.Convert.ToInt32(strNum) - 1;
 		if(num < 0)
 		{
 			return;
