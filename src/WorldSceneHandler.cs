@@ -1181,10 +1181,10 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 	}
 
 	// 평가하기를 하지 않고 피드백을 보내지 않았으면 노출
-	private bool ShowRatePopupAsPossible() { return !DataContainer<Data.Root>.Data.gameData.record.Rated && !DataContainer<Data.Root>.Data.gameData.record.SentFeedbackByRatePopup; }
+	private bool CanShowRatePopup() { return !DataContainer<Data.Root>.Data.gameData.record.Rated && !DataContainer<Data.Root>.Data.gameData.record.SentFeedbackByRatePopup; }
 	private void ShowRateSelection(System.Action callback)
 	{
-		if(ShowRatePopupAsPossible())
+		if(CanShowRatePopup())
 		{
 			Scene.ShowPopup("RateSelectionPopup", null,  (object result) => {
 				bool isRate = (bool) result;
