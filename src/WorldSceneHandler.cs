@@ -371,9 +371,9 @@ public class WorldSceneHandler : MonoBehaviour, IHandlerBase, IGameScene
 		}
 		else
 		{
-			ThemeItem item = themeItems[DataContainer<Data.Root>.Data.currentTheme.Index];
-			Debugger.Assert(item != null, "titem is null");
-			item.Update();
+			ThemeItem titem = themeItems[DataContainer<Data.Root>.Data.currentTheme.Index];
+			Debugger.Assert(titem != null, "titem is null");
+			titem.Update();
 			ME.transform.position = themeItems[DataContainer<Data.Root>.Data.currentTheme.Index].levelItems[currentLevel.Index].transform.position;
 			Vector3 pos = ME.transform.position;
 			pos.x += 0.3f;
